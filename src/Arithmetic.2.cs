@@ -180,6 +180,11 @@ public partial class Arithmetic
     {
         private ushort number;
 
+        public UInt16Value(ushort value)
+        {
+            number = value;
+        }
+
         public override ushort AsUInt16()
         {
             return number;
@@ -242,6 +247,16 @@ public partial class Arithmetic
     {
         private bool flag;
 
+        public BoolValue(bool value)
+        {
+            flag = value;
+        }
+
+        public override Type GetValueType()
+        {
+            return typeof(bool);
+        }
+
         public override VariantBase GetDescriptor()
         {
             return new IntValue(AsInt32());
@@ -272,6 +287,11 @@ public partial class Arithmetic
     private sealed partial class CharValue : StackValue
     {
         private char character;
+
+        public CharValue(char value)
+        {
+            character = value;
+        }
 
         public override object GetValue()
         {
@@ -397,6 +417,11 @@ public partial class Arithmetic
     private sealed partial class SByteValue : StackValue
     {
         private sbyte number;
+
+        public SByteValue(sbyte value)
+        {
+            number = value;
+        }
 
         public override int AsInt32()
         {
@@ -526,6 +551,11 @@ public partial class Arithmetic
     private sealed partial class ULongValue : StackValue
     {
         private ulong number;
+
+        public ULongValue(ulong value)
+        {
+            number = value;
+        }
 
         public override VariantBase GetDescriptor()
         {
@@ -669,9 +699,9 @@ public partial class Arithmetic
             return inner.AsSByte();
         }
 
-        public override IntPtr ToIntPtr()
+        public override IntPtr AsIntPtr()
         {
-            return inner.ToIntPtr();
+            return inner.AsIntPtr();
         }
 
         public override void SetValue(object value)

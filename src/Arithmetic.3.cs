@@ -29,6 +29,12 @@ public partial class Arithmetic {
 
         private System.Array array;
 
+        public ArrayElementAccessor(System.Array array, int index)
+        {
+            this.array = array;
+            this.index = index;
+        }
+
         public override Arithmetic.StackValue Unwrap()
         {
             return new Arithmetic.ArrayElementAccessor(this.array, this.index);
@@ -130,7 +136,7 @@ public partial class Arithmetic {
             return this.method;
         }
 
-        public override nint FunctionPointer()
+        public override nint AsIntPtr()
         {
             // A null method makes this throw NullReferenceException. ToBoolean reports that case
             // as false.
@@ -148,6 +154,12 @@ public partial class Arithmetic {
         private Arithmetic.StackValue inner;
 
         private nint pointer;
+
+        public IntPtrAccessor(System.IntPtr value)
+        {
+            this.pointer = value;
+            this.inner = Arithmetic.IntPtrAccessor.CreateFromIntPtr(this.pointer);
+        }
 
         public override nuint AsUIntPtr()
         {
@@ -271,6 +283,12 @@ public partial class Arithmetic {
         private Arithmetic.StackValue inner;
 
         private nuint pointer;
+
+        public UIntPtrAccessor(System.UIntPtr value)
+        {
+            this.pointer = value;
+            this.inner = Arithmetic.UIntPtrAccessor.CreateFromUIntPtr(this.pointer);
+        }
 
         public override byte AsByte()
         {
@@ -629,6 +647,115 @@ public partial class Arithmetic {
             long bits = System.Runtime.InteropServices.Marshal.ReadInt64(this.address);
             byte[] value = System.BitConverter.GetBytes(bits);
             return System.BitConverter.ToDouble(value, 0);
+        }
+
+        /// <summary>
+        /// Value types are marshaled as a whole structure without freeing the old contents.
+        /// Otherwise the runtime type of value, not targetType, decides how many bytes are written.
+        /// </summary>
+        public override void SetValue(object value)
+        {
+            if (value == null)
+            {
+                throw new System.ArgumentException();
+            }
+            if (this.targetType.IsValueType)
+            {
+                System.Runtime.InteropServices.Marshal.StructureToPtr(value, this.address, false);
+                return;
+            }
+            switch (System.Type.GetTypeCode(value.GetType()))
+            {
+                case TypeCode.Char:
+                    System.Runtime.InteropServices.Marshal.WriteInt16(this.address, System.Convert.ToChar(value));
+                    return;
+                case TypeCode.SByte:
+                    System.Runtime.InteropServices.Marshal.WriteByte(this.address, (byte)System.Convert.ToSByte(value));
+                    return;
+                case TypeCode.Byte:
+                    System.Runtime.InteropServices.Marshal.WriteByte(this.address, System.Convert.ToByte(value));
+                    return;
+                case TypeCode.Int16:
+                    System.Runtime.InteropServices.Marshal.WriteInt16(this.address, System.Convert.ToInt16(value));
+                    return;
+                case TypeCode.UInt16:
+                    // The cast keeps the bits, so 65535 is stored as the short -1.
+                    System.Runtime.InteropServices.Marshal.WriteInt16(this.address, (short)System.Convert.ToUInt16(value));
+                    return;
+                case TypeCode.Int32:
+                    System.Runtime.InteropServices.Marshal.WriteInt32(this.address, System.Convert.ToInt32(value));
+                    return;
+                case TypeCode.UInt32:
+                    System.Runtime.InteropServices.Marshal.WriteInt32(this.address, (int)System.Convert.ToUInt32(value));
+                    return;
+                case TypeCode.Int64:
+                    System.Runtime.InteropServices.Marshal.WriteInt64(this.address, System.Convert.ToInt64(value));
+                    return;
+                case TypeCode.UInt64:
+                    System.Runtime.InteropServices.Marshal.WriteInt64(this.address, (long)System.Convert.ToUInt64(value));
+                    return;
+                case TypeCode.Single:
+                    // Stores the IEEE bit pattern, so 1.0f is written as 0x3F800000.
+                    System.Runtime.InteropServices.Marshal.WriteInt32(this.address, System.BitConverter.ToInt32(System.BitConverter.GetBytes(System.Convert.ToSingle(value)), 0));
+                    return;
+                case TypeCode.Double:
+                    System.Runtime.InteropServices.Marshal.WriteInt64(this.address, System.BitConverter.ToInt64(System.BitConverter.GetBytes(System.Convert.ToDouble(value)), 0));
+                    return;
+                default:
+                    throw new System.ArgumentException();
+            }
+        }
+
+        public override System.TypeCode GetTypeCode()
+        {
+            return TypeCode.Empty;
+        }
+
+        public override short AsInt16()
+        {
+            return System.Runtime.InteropServices.Marshal.ReadInt16(this.address);
+        }
+
+        public override int AsInt32()
+        {
+            return System.Runtime.InteropServices.Marshal.ReadInt32(this.address);
+        }
+
+        public override ulong AsUInt64()
+        {
+            return (ulong)System.Runtime.InteropServices.Marshal.ReadInt64(this.address);
+        }
+
+        public override uint AsUInt32()
+        {
+            return (uint)System.Runtime.InteropServices.Marshal.ReadInt32(this.address);
+        }
+
+        public override float AsSingle()
+        {
+            int bits = System.Runtime.InteropServices.Marshal.ReadInt32(this.address);
+            return System.BitConverter.ToSingle(System.BitConverter.GetBytes(bits), 0);
+        }
+
+        public override ushort AsUInt16()
+        {
+            return (ushort)System.Runtime.InteropServices.Marshal.ReadInt16(this.address);
+        }
+
+        public override char AsChar()
+        {
+            return (char)System.Runtime.InteropServices.Marshal.ReadInt16(this.address);
+        }
+
+        public override long AsInt64()
+        {
+            return System.Runtime.InteropServices.Marshal.ReadInt64(this.address);
+        }
+
+        public PointerValue(System.IntPtr pointer, System.Type valueType)
+        {
+            this.address = pointer;
+            this.targetType = valueType;
         }
     }
 }

@@ -2,8 +2,244 @@ using System;
 
 public partial class Arithmetic
 {
+	private sealed partial class IntValue : VariantBase
+	{
+		private int intValue;
+
+		public override int AsInt32()
+		{
+			return intValue;
+		}
+
+		public override short AsInt16()
+		{
+			return (short)intValue;
+		}
+
+		public override sbyte AsSByte()
+		{
+			return (sbyte)intValue;
+		}
+
+		public override byte AsByte()
+		{
+			return (byte)intValue;
+		}
+
+		/// <summary>
+		/// Any nonzero value is true. The uint cast makes negative values count as true as well.
+		/// </summary>
+		public override bool ToBoolean()
+		{
+			if ((uint)intValue > 0)
+			{
+				return true;
+			}
+			else
+			{
+				return false;
+			}
+		}
+
+		public override char AsChar()
+		{
+			return (char)intValue;
+		}
+
+		public override float AsSingle()
+		{
+			return (float)intValue;
+		}
+
+		public override System.TypeCode GetTypeCode()
+		{
+			return TypeCode.Int32;
+		}
+
+		public override long AsInt64()
+		{
+			return (long)intValue;
+		}
+
+		/// <summary>
+		/// The value is zero-extended, not sign-extended, so -1 becomes 4294967295.
+		/// </summary>
+		public override ulong AsUInt64()
+		{
+			return (uint)intValue;
+		}
+
+		public override uint AsUInt32()
+		{
+			return (uint)intValue;
+		}
+
+		public override ushort AsUInt16()
+		{
+			return (ushort)intValue;
+		}
+
+		public override nint AsIntPtr()
+		{
+			return new IntPtr(intValue);
+		}
+
+		/// <summary>
+		/// Negative values become large unsigned pointers, for example -1 becomes 0xFFFFFFFF.
+		/// </summary>
+		public override UIntPtr AsUIntPtr()
+		{
+			return new UIntPtr((uint)intValue);
+		}
+
+		/// <summary>
+		/// Unwrap returns a separate instance, so a later SetValue on either one leaves the other
+		/// unchanged.
+		/// </summary>
+		public override StackValue Unwrap()
+		{
+			int a = intValue;
+			return new IntValue(a);
+		}
+
+		/// <summary>
+		/// Resolve returns the same 32 bits as unsigned: -1 becomes uint.MaxValue.
+		/// </summary>
+		public override StackValue Resolve()
+		{
+			int a = intValue;
+			return new UInt32Value((uint)a);
+		}
+
+		public override object GetValue()
+		{
+			return intValue;
+		}
+
+		/// <summary>
+		/// Convert.ToInt32 throws OverflowException for out-of-range numbers and FormatException
+		/// for unparsable strings. A null argument yields 0.
+		/// </summary>
+		public override void SetValue(object a)
+		{
+			intValue = Convert.ToInt32(a);
+		}
+
+		public override Type GetValueType()
+		{
+			return typeof(int);
+		}
+
+		/// <summary>
+		/// The value is widened to 64 bits, zero-extended when unsigned, and converted there.
+		/// </summary>
+		public override object ConvertTo(Type type, bool isUnsigned)
+		{
+			return new Int64Value(isUnsigned ? (long)(uint)intValue : intValue).ConvertTo(type, isUnsigned);
+		}
+
+		public static StackValue Compare(StackValue a, StackValue b, bool e)
+		{
+			if (e)
+			{
+				var x = a.AsUInt32();
+				var y = b.AsUInt32();
+				return new IntValue(x == y ? 16 : (x <= y ? 1 : 2));
+			}
+			var i = a.AsInt32();
+			var j = b.AsInt32();
+			return new IntValue(i == j ? 16 : (i <= j ? 1 : 2));
+		}
+
+		public static StackValue Multiply(StackValue a, StackValue b, bool e, bool h)
+		{
+			// h selects unsigned operands and e selects overflow checking. A checked unsigned
+			// product above uint.MaxValue throws OverflowException. The unchecked result is then
+			// reinterpreted as int bits.
+			if (h)
+			{
+				var x = a.AsUInt32();
+				var y = b.AsUInt32();
+				return new IntValue((int)(e ? checked(x * y) : (x * y)));
+			}
+			return new IntValue((e ? checked(a.AsInt32() * b.AsInt32()) : (a.AsInt32() * b.AsInt32())));
+		}
+
+		public static StackValue Add(StackValue a, StackValue b, bool e, bool h)
+		{
+			if (h)
+			{
+				var x = a.AsUInt32();
+				var y = b.AsUInt32();
+				return new IntValue((int)(e ? checked(x + y) : (x + y)));
+			}
+			return new IntValue((e ? checked(a.AsInt32() + b.AsInt32()) : (a.AsInt32() + b.AsInt32())));
+		}
+
+		public static StackValue Divide(StackValue a, StackValue b, bool e)
+		{
+			// e selects unsigned division, so -2 / 2 gives 0x7FFFFFFF instead of -1. A zero
+			// divisor throws DivideByZeroException on both paths. On the signed path, int.MinValue
+			// / -1 throws OverflowException.
+			if (e)
+			{
+				return new IntValue((int)(a.AsUInt32() / b.AsUInt32()));
+			}
+			return new IntValue(a.AsInt32() / b.AsInt32());
+		}
+
+		public static StackValue ShiftRight(StackValue a, StackValue b, bool e)
+		{
+			// C# masks an int shift count to its low 5 bits, so this unmasked unsigned shift
+			// treats a count of 33 the same as 1, just like the explicit mask on the signed path.
+			if (e)
+			{
+				return new IntValue((int)(a.AsUInt32() >> b.AsInt32()));
+			}
+			return new IntValue(a.AsInt32() >> (b.AsInt32() & 0x1f));
+		}
+
+		public static StackValue Subtract(StackValue a, StackValue b, bool e, bool h)
+		{
+			// A checked unsigned subtraction throws whenever b is greater than a, even when the
+			// signed values would not overflow.
+			if (h)
+			{
+				return new IntValue((int)(e ? checked(a.AsUInt32() - b.AsUInt32()) : (a.AsUInt32() - b.AsUInt32())));
+			}
+			return new IntValue((e ? checked(a.AsInt32() - b.AsInt32()) : (a.AsInt32() - b.AsInt32())));
+		}
+
+		public static StackValue Negate(StackValue a)
+		{
+			return new IntValue(-a.AsInt32());
+		}
+
+		public static StackValue BitwiseOr(StackValue a, StackValue b)
+		{
+			return new IntValue(a.AsInt32() | b.AsInt32());
+		}
+
+		public static StackValue BitwiseXor(StackValue a, StackValue b)
+		{
+			return new IntValue(a.AsInt32() ^ b.AsInt32());
+		}
+
+		public static StackValue BitwiseNot(StackValue a)
+		{
+			return new IntValue(~a.AsInt32());
+		}
+
+		public IntValue(int value)
+		{
+			intValue = value;
+		}
+	}
+
 	private sealed partial class Int64Value : VariantBase
 	{
+		private long longValue;
+
 		public override StackValue Resolve()
 		{
 			// This reinterprets the same 64 bits as unsigned; the value is not range-checked.
@@ -17,7 +253,7 @@ public partial class Arithmetic
 			return new Int64Value(x ^ y);
 		}
 
-		public override nuint ToNativeUInt()
+		public override nuint AsUIntPtr()
 		{
 			long value;
 			if (UIntPtr.Size != 4)
@@ -228,7 +464,7 @@ public partial class Arithmetic
 			return longValue;
 		}
 
-		public override nint ToNativeInt()
+		public override nint AsIntPtr()
 		{
 			long value;
 			if (IntPtr.Size != 4)
@@ -254,6 +490,154 @@ public partial class Arithmetic
 		{
 			// Longs above 2^24 in magnitude may round. For example, 16777217 becomes 16777216.
 			return longValue;
+		}
+
+		public static StackValue BitwiseAnd(StackValue left, StackValue right)
+		{
+			return new Int64Value(left.AsInt64() & right.AsInt64());
+		}
+
+		public override char AsChar()
+		{
+			return unchecked((char)longValue);
+		}
+
+		public static StackValue Divide(StackValue left, StackValue right, bool isUnsigned)
+		{
+			long result;
+			if (isUnsigned)
+			{
+				ulong dividend = left.AsUInt64();
+				ulong divisor = right.AsUInt64();
+				// Unsigned division by zero throws DivideByZeroException; the quotient is stored
+				// back as long without changing its bits.
+				result = unchecked((long)(dividend / divisor));
+			}
+			else
+			{
+				long dividend = left.AsInt64();
+				long divisor = right.AsInt64();
+				// Besides division by zero, long.MinValue / -1 throws OverflowException because
+				// the result does not fit in a long.
+				result = dividend / divisor;
+			}
+			return new Int64Value(result);
+		}
+
+		public override byte AsByte()
+		{
+			// Keeps the low eight bits, so 300 becomes 44.
+			return unchecked((byte)longValue);
+		}
+
+		public static StackValue Add(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
+		{
+			long result;
+			if (isUnsigned)
+			{
+				ulong x = left.AsUInt64();
+				ulong y = right.AsUInt64();
+				ulong sum = checkOverflow ? checked(x + y) : unchecked(x + y);
+				result = unchecked((long)sum);
+			}
+			else
+			{
+				long x = left.AsInt64();
+				long y = right.AsInt64();
+				result = checkOverflow ? checked(x + y) : unchecked(x + y);
+			}
+			return new Int64Value(result);
+		}
+
+		public override object GetValue()
+		{
+			return longValue;
+		}
+
+		public static StackValue ShiftRight(StackValue left, StackValue right, bool isUnsigned)
+		{
+			if (isUnsigned)
+			{
+				ulong value = left.AsUInt64();
+				int count = right.AsInt32();
+				// A logical shift that fills with zeros: -8 >> 1 gives 0x7FFFFFFFFFFFFFFC here but
+				// -4 in the signed path below.
+				return new Int64Value(unchecked((long)(value >> (count & 63))));
+			}
+			long signedValue = left.AsInt64();
+			int signedCount = right.AsInt32();
+			return new Int64Value(signedValue >> (signedCount & 63));
+		}
+
+		public override void SetValue(object value)
+		{
+			// Convert.ToInt64 throws for values out of range and rounds fractions to even, so 2.5
+			// becomes 2.
+			longValue = Convert.ToInt64(value);
+		}
+
+		public override TypeCode GetTypeCode()
+		{
+			return TypeCode.Int64;
+		}
+
+		public override Type GetValueType()
+		{
+			return typeof(long);
+		}
+
+		public override unsafe void* ToPointer()
+		{
+			IntPtr pointer = AsIntPtr();
+			return pointer.ToPointer();
+		}
+
+		public override StackValue Unwrap()
+		{
+			// A new instance is needed because SetValue changes the value in place, and a shared
+			// instance would see the change.
+			return new Int64Value(longValue);
+		}
+
+		public override object ConvertTo(Type type, bool isUnsigned)
+		{
+			if (type == typeof(IntPtr))
+			{
+				long value = isUnsigned ? checked((long)(ulong)longValue) : longValue;
+				return new IntPtr(value);
+			}
+			if (type == typeof(UIntPtr))
+			{
+				// Unsigned keeps the raw bits; signed throws OverflowException for any negative
+				// value.
+				ulong value = isUnsigned ? unchecked((ulong)longValue) : checked((ulong)longValue);
+				return new UIntPtr(value);
+			}
+			switch (Type.GetTypeCode(type))
+			{
+				case TypeCode.SByte:
+					return isUnsigned ? checked((sbyte)(ulong)longValue) : checked((sbyte)longValue);
+				case TypeCode.Byte:
+					return isUnsigned ? checked((byte)(ulong)longValue) : checked((byte)longValue);
+				case TypeCode.Int16:
+					return isUnsigned ? checked((short)(ulong)longValue) : checked((short)longValue);
+				case TypeCode.UInt16:
+					return isUnsigned ? checked((ushort)(uint)longValue) : checked((ushort)longValue);
+				case TypeCode.Int32:
+					return isUnsigned ? checked((int)(ulong)longValue) : checked((int)longValue);
+				case TypeCode.UInt32:
+					return isUnsigned ? checked((uint)(ulong)longValue) : checked((uint)longValue);
+				case TypeCode.Int64:
+					return isUnsigned ? checked((long)(ulong)longValue) : longValue;
+				case TypeCode.UInt64:
+					return isUnsigned ? unchecked((ulong)longValue) : checked((ulong)longValue);
+				case TypeCode.Double:
+					// Unsigned reads the bits as ulong first, so -1 becomes about 1.8e19 instead
+					// of -1.0.
+					return isUnsigned ? (double)unchecked((ulong)longValue) : (double)longValue;
+			}
+			// Any target type not handled above, such as Single, Boolean or Char, is rejected.
+			throw new ArgumentException();
 		}
 
 		public Int64Value(long value)
@@ -293,7 +677,7 @@ public partial class Arithmetic
 			return (ushort)floatValue;
 		}
 
-		public override nuint ToNativeUInt()
+		public override nuint AsUIntPtr()
 		{
 			ulong value;
 			if (IntPtr.Size != 4)
@@ -332,7 +716,7 @@ public partial class Arithmetic
 			return floatValue;
 		}
 
-		public override nint ToNativeInt()
+		public override nint AsIntPtr()
 		{
 			long value;
 			if (IntPtr.Size == 4)
@@ -477,7 +861,7 @@ public partial class Arithmetic
 			return (long)doubleValue;
 		}
 
-		public override nuint ToNativeUInt()
+		public override nuint AsUIntPtr()
 		{
 			ulong value;
 			if (IntPtr.Size != 4)
@@ -522,7 +906,7 @@ public partial class Arithmetic
 			return (uint)doubleValue;
 		}
 
-		public override nint ToNativeInt()
+		public override nint AsIntPtr()
 		{
 			long value;
 			if (IntPtr.Size != 4)
@@ -602,6 +986,11 @@ public partial class Arithmetic
 		public override object GetValue()
 		{
 			return doubleValue;
+		}
+
+		public DoubleValue(double value)
+		{
+			doubleValue = value;
 		}
 	}
 }

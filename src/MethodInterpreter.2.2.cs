@@ -16,11 +16,6 @@ public partial class MethodInterpreter
         {
             return shortValue;
         }
-
-        public UInt16Value(ushort value)
-        {
-            shortValue = value;
-        }
     }
 
     private sealed class BooleanValue : StackValue
@@ -50,19 +45,9 @@ public partial class MethodInterpreter
             return boolValue ? 1 : 0;
         }
 
-        public override Type ToType()
-        {
-            return typeof(bool);
-        }
-
         public override object GetValue()
         {
             return boolValue;
-        }
-
-        public BooleanValue(bool value)
-        {
-            boolValue = value;
         }
     }
 
@@ -127,11 +112,6 @@ public partial class MethodInterpreter
         public override uint ToUInt32()
         {
             return charValue;
-        }
-
-        public CharValue(char value)
-        {
-            charValue = value;
         }
     }
 
@@ -250,11 +230,6 @@ public partial class MethodInterpreter
         public override int ToInt32()
         {
             return sbyteValue;
-        }
-
-        public SByteValue(sbyte value)
-        {
-            sbyteValue = value;
         }
     }
 
@@ -388,11 +363,6 @@ public partial class MethodInterpreter
         public override ulong ToUInt64()
         {
             return ulongValue;
-        }
-
-        public UInt64Value(ulong value)
-        {
-            ulongValue = value;
         }
     }
 

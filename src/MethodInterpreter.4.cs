@@ -122,76 +122,6 @@ public partial class MethodInterpreter
         private Type valueType;
         private IntPtr pointer;
 
-        /// <summary>
-        /// Value types are marshaled as a whole structure without freeing the old contents.
-        /// Otherwise the runtime type of value, not valueType, decides how many bytes are written.
-        /// </summary>
-        public override void SetValue(object value)
-        {
-            if (value == null)
-                throw new ArgumentException();
-            if (valueType.IsValueType)
-            {
-                Marshal.StructureToPtr(value, pointer, false);
-                return;
-            }
-            switch (Type.GetTypeCode(value.GetType()))
-            {
-                case TypeCode.Char:
-                    Marshal.WriteInt16(pointer, Convert.ToChar(value));
-                    return;
-                case TypeCode.SByte:
-                    Marshal.WriteByte(pointer, (byte)Convert.ToSByte(value));
-                    return;
-                case TypeCode.Byte:
-                    Marshal.WriteByte(pointer, Convert.ToByte(value));
-                    return;
-                case TypeCode.Int16:
-                    Marshal.WriteInt16(pointer, Convert.ToInt16(value));
-                    return;
-                case TypeCode.UInt16:
-                    // The cast keeps the bits, so 65535 is stored as the short -1.
-                    Marshal.WriteInt16(pointer, (short)Convert.ToUInt16(value));
-                    return;
-                case TypeCode.Int32:
-                    Marshal.WriteInt32(pointer, Convert.ToInt32(value));
-                    return;
-                case TypeCode.UInt32:
-                    Marshal.WriteInt32(pointer, (int)Convert.ToUInt32(value));
-                    return;
-                case TypeCode.Int64:
-                    Marshal.WriteInt64(pointer, Convert.ToInt64(value));
-                    return;
-                case TypeCode.UInt64:
-                    Marshal.WriteInt64(pointer, (long)Convert.ToUInt64(value));
-                    return;
-                case TypeCode.Single:
-                    // Stores the IEEE bit pattern, so 1.0f is written as 0x3F800000.
-                    Marshal.WriteInt32(pointer, BitConverter.ToInt32(BitConverter.GetBytes(Convert.ToSingle(value)), 0));
-                    return;
-                case TypeCode.Double:
-                    Marshal.WriteInt64(pointer, BitConverter.ToInt64(BitConverter.GetBytes(Convert.ToDouble(value)), 0));
-                    return;
-                default:
-                    throw new ArgumentException();
-            }
-        }
-
-        public override TypeCode GetTypeCode()
-        {
-            return TypeCode.Empty;
-        }
-
-        public override short ToInt16()
-        {
-            return Marshal.ReadInt16(pointer);
-        }
-
-        public override int ToInt32()
-        {
-            return Marshal.ReadInt32(pointer);
-        }
-
         public override UIntPtr AsNativeUInt()
         {
             long value;
@@ -205,27 +135,6 @@ public partial class MethodInterpreter
         public override byte ToByte()
         {
             return Marshal.ReadByte(pointer);
-        }
-
-        public override ulong ToUInt64()
-        {
-            return (ulong)Marshal.ReadInt64(pointer);
-        }
-
-        public override uint ToUInt32()
-        {
-            return (uint)Marshal.ReadInt32(pointer);
-        }
-
-        public override float ToSingle()
-        {
-            int bits = Marshal.ReadInt32(pointer);
-            return BitConverter.ToSingle(BitConverter.GetBytes(bits), 0);
-        }
-
-        public override ushort ToUInt16()
-        {
-            return (ushort)Marshal.ReadInt16(pointer);
         }
 
         public override object ToObject()
@@ -243,20 +152,10 @@ public partial class MethodInterpreter
             return new PointerAccessor(pointer, valueType);
         }
 
-        public override char ToChar()
-        {
-            return (char)Marshal.ReadInt16(pointer);
-        }
-
         public override double ToDouble()
         {
             long bits = Marshal.ReadInt64(pointer);
             return BitConverter.ToDouble(BitConverter.GetBytes(bits), 0);
-        }
-
-        public override long ToInt642()
-        {
-            return Marshal.ReadInt64(pointer);
         }
 
         public override sbyte ToSByte()
@@ -273,12 +172,6 @@ public partial class MethodInterpreter
             else
                 value = Marshal.ReadInt64(pointer);
             return new IntPtr(value);
-        }
-
-        public PointerAccessor(IntPtr pointer, Type valueType)
-        {
-            this.pointer = pointer;
-            this.valueType = valueType;
         }
     }
 

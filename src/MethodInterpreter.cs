@@ -2,10 +2,6 @@ using System;
 
 public partial class MethodInterpreter {
     private sealed partial class Int64Value : Accessor {
-        public static StackValue BitwiseAnd(StackValue left, StackValue right) {
-            return new Int64Value(left.ToInt642() & right.ToInt642());
-        }
-
         public static StackValue ShiftLeft(StackValue left, StackValue right) {
             long value = left.ToInt642();
             int count = right.ToInt32();
@@ -26,35 +22,12 @@ public partial class MethodInterpreter {
             return new Int64Value(unchecked(-operand.ToInt642()));
         }
 
-        public override char ToChar() {
-            return unchecked((char)longValue);
-        }
-
         public override ushort ToUInt16() {
             return unchecked((ushort)longValue);
         }
 
         public static StackValue OnesComplement(StackValue operand) {
             return new Int64Value(~operand.ToInt642());
-        }
-
-        public static StackValue Divide(StackValue left, StackValue right, bool isUnsigned) {
-            long result;
-            if (isUnsigned) {
-                ulong dividend = left.ToUInt64();
-                ulong divisor = right.ToUInt64();
-                // Unsigned division by zero throws DivideByZeroException; the quotient is stored
-                // back as long without changing its bits.
-                result = unchecked((long)(dividend / divisor));
-            }
-            else {
-                long dividend = left.ToInt642();
-                long divisor = right.ToInt642();
-                // Besides division by zero, long.MinValue / -1 throws OverflowException because
-                // the result does not fit in a long.
-                result = dividend / divisor;
-            }
-            return new Int64Value(result);
         }
 
         public override uint ToUInt32() {
@@ -93,11 +66,6 @@ public partial class MethodInterpreter {
             return new UInt64Value(unchecked((ulong)longValue));
         }
 
-        public override byte ToByte() {
-            // Keeps the low eight bits, so 300 becomes 44.
-            return unchecked((byte)longValue);
-        }
-
         public override UIntPtr ToNativeUInt() {
             long value;
             if (UIntPtr.Size != 4) {
@@ -109,39 +77,6 @@ public partial class MethodInterpreter {
                 value = unchecked((uint)longValue);
             }
             return new UIntPtr(unchecked((ulong)value));
-        }
-
-        public static StackValue Add(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned) {
-            long result;
-            if (isUnsigned) {
-                ulong x = left.ToUInt64();
-                ulong y = right.ToUInt64();
-                ulong sum = checkOverflow ? checked(x + y) : unchecked(x + y);
-                result = unchecked((long)sum);
-            }
-            else {
-                long x = left.ToInt642();
-                long y = right.ToInt642();
-                result = checkOverflow ? checked(x + y) : unchecked(x + y);
-            }
-            return new Int64Value(result);
-        }
-
-        public override object GetValue() {
-            return longValue;
-        }
-
-        public static StackValue ShiftRight(StackValue left, StackValue right, bool isUnsigned) {
-            if (isUnsigned) {
-                ulong value = left.ToUInt64();
-                int count = right.ToInt32();
-                // A logical shift that fills with zeros: -8 >> 1 gives 0x7FFFFFFFFFFFFFFC here but
-                // -4 in the signed path below.
-                return new Int64Value(unchecked((long)(value >> (count & 63))));
-            }
-            long signedValue = left.ToInt642();
-            int signedCount = right.ToInt32();
-            return new Int64Value(signedValue >> (signedCount & 63));
         }
 
         public static StackValue Remainder(StackValue left, StackValue right, bool isUnsigned) {
@@ -165,30 +100,9 @@ public partial class MethodInterpreter {
             return unchecked((sbyte)longValue);
         }
 
-        public override void SetValue(object value) {
-            // Convert.ToInt64 throws for values out of range and rounds fractions to even, so 2.5
-            // becomes 2.
-            longValue = Convert.ToInt64(value);
-        }
-
-        public override TypeCode GetTypeCode() {
-            return TypeCode.Int64;
-        }
-
-        public override unsafe void* ToPointer2() {
-            IntPtr pointer = ToNativeInt();
-            return pointer.ToPointer();
-        }
-
         public override bool ToBoolean() {
             // Any nonzero value counts as true, including negative ones.
             return longValue != 0L;
-        }
-
-        public override StackValue Clone() {
-            // A new instance is needed because SetValue changes the value in place, and a shared
-            // instance would see the change.
-            return new Int64Value(longValue);
         }
 
         public override ulong ToUInt64() {
@@ -248,43 +162,6 @@ public partial class MethodInterpreter {
         public override float ToSingle() {
             // Float precision starts dropping above 2^24: 16777217 becomes 16777216.
             return longValue;
-        }
-
-        public override object ConvertTo(Type type, bool isUnsigned) {
-            if (type == typeof(IntPtr)) {
-                long value = isUnsigned ? checked((long)(ulong)longValue) : longValue;
-                return new IntPtr(value);
-            }
-            if (type == typeof(UIntPtr)) {
-                // Unsigned keeps the raw bits; signed throws OverflowException for any negative
-                // value.
-                ulong value = isUnsigned ? unchecked((ulong)longValue) : checked((ulong)longValue);
-                return new UIntPtr(value);
-            }
-            switch (Type.GetTypeCode(type)) {
-                case TypeCode.SByte:
-                    return isUnsigned ? checked((sbyte)(ulong)longValue) : checked((sbyte)longValue);
-                case TypeCode.Byte:
-                    return isUnsigned ? checked((byte)(ulong)longValue) : checked((byte)longValue);
-                case TypeCode.Int16:
-                    return isUnsigned ? checked((short)(ulong)longValue) : checked((short)longValue);
-                case TypeCode.UInt16:
-                    return isUnsigned ? checked((ushort)(uint)longValue) : checked((ushort)longValue);
-                case TypeCode.Int32:
-                    return isUnsigned ? checked((int)(ulong)longValue) : checked((int)longValue);
-                case TypeCode.UInt32:
-                    return isUnsigned ? checked((uint)(ulong)longValue) : checked((uint)longValue);
-                case TypeCode.Int64:
-                    return isUnsigned ? checked((long)(ulong)longValue) : longValue;
-                case TypeCode.UInt64:
-                    return isUnsigned ? unchecked((ulong)longValue) : checked((ulong)longValue);
-                case TypeCode.Double:
-                    // Unsigned reads the bits as ulong first, so -1 becomes about 1.8e19 instead
-                    // of -1.0.
-                    return isUnsigned ? (double)unchecked((ulong)longValue) : (double)longValue;
-            }
-            // Any target type not handled above, such as Single, Boolean or Char, is rejected.
-            throw new ArgumentException();
         }
 
         public Int64Value(long value) {

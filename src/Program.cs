@@ -143,9 +143,9 @@ public partial class Arithmetic
             return inner.AsSingle();
         }
 
-        public override UIntPtr ToUIntPtr()
+        public override UIntPtr AsUIntPtr()
         {
-            return inner.ToUIntPtr();
+            return inner.AsUIntPtr();
         }
 
         public override Type GetValueType()
@@ -216,6 +216,11 @@ public partial class Arithmetic
     {
         private object value;
 
+        public HandleValue(object value)
+        {
+            SetValue(value);
+        }
+
         public override Type GetValueType()
         {
             return typeof(ValueType);
@@ -264,6 +269,11 @@ public partial class Arithmetic
     private sealed partial class ArrayValue : VariantBase
     {
         private Array array;
+
+        public ArrayValue(Array array)
+        {
+            this.array = array;
+        }
 
         /// <summary>
         /// The array reference is shared, not cloned, so element writes show through both values.
@@ -351,6 +361,11 @@ public partial class Arithmetic
     private sealed class SynchronizedVariant : VariantBase
     {
         private StackValue inner;
+
+        public SynchronizedVariant(StackValue inner)
+        {
+            this.inner = inner;
+        }
 
         /// <summary>
         /// Each read is followed by a full fence, so later memory operations cannot move ahead of
@@ -543,7 +558,7 @@ public partial class Arithmetic
             // read from that copy. Later changes to the memory are not seen by this read.
             if (accessor.GetValueType().IsPointer && field.DeclaringType.IsValueType)
             {
-                target = Marshal.PtrToStructure(accessor.ToIntPtr(), field.DeclaringType);
+                target = Marshal.PtrToStructure(accessor.AsIntPtr(), field.DeclaringType);
             }
             else
             {
