@@ -752,10 +752,10 @@ public partial class Arithmetic {
             return System.Runtime.InteropServices.Marshal.ReadInt64(this.address);
         }
 
-        public PointerValue(System.IntPtr pointer, System.Type valueType)
+        public PointerValue(System.IntPtr address, System.Type targetType)
         {
-            this.address = pointer;
-            this.targetType = valueType;
+            this.address = address;
+            this.targetType = targetType;
         }
     }
 }
