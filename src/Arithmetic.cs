@@ -51,7 +51,7 @@ public partial class Arithmetic
 			return (float)intValue;
 		}
 
-		public override System.TypeCode GetTypeCode()
+		public override TypeCode GetTypeCode()
 		{
 			return TypeCode.Int32;
 		}
@@ -87,7 +87,7 @@ public partial class Arithmetic
 		/// <summary>
 		/// Negative values become large unsigned pointers, for example -1 becomes 0xFFFFFFFF.
 		/// </summary>
-		public override UIntPtr AsUIntPtr()
+		public override nuint AsUIntPtr()
 		{
 			return new UIntPtr((uint)intValue);
 		}
