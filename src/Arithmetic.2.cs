@@ -691,7 +691,7 @@ public partial class Arithmetic
 
         public override bool ToBoolean()
         {
-            return boxed != null;
+            return inner.ToBoolean();
         }
 
         public override sbyte AsSByte()
@@ -706,8 +706,8 @@ public partial class Arithmetic
 
         public override void SetValue(object value)
         {
-            // Both fields are set together. ToBoolean reads boxed and the numeric conversions read
-            // inner, so this keeps them describing the same value.
+            // Both fields are set together. GetValue reads boxed and ToBoolean and the numeric
+            // conversions read inner, so this keeps them describing the same value.
             boxed = value;
             inner = WrapPointer(value);
         }

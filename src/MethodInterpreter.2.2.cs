@@ -482,12 +482,11 @@ public partial class MethodInterpreter
         }
 
         /// <summary>
-        /// This is true for any boxed pointer, even one holding address zero; only a null raw value
-        /// gives false.
+        /// This is false for a pointer holding address zero, as for a null raw value.
         /// </summary>
         public override bool ToBoolean()
         {
-            return rawValue != null;
+            return innerValue.ToBoolean();
         }
 
         public override object ChangeType(Type targetType, bool isChecked)

@@ -163,7 +163,7 @@ public partial class MethodInterpreter
             }
             return new Int32Value(flags);
         }
-        public override bool HasValue()                      { return pointerValue != null; }
+        public override bool HasValue()                      { return inner.HasValue(); }
         public override short ToInt16()                      { return inner.ToInt16(); }
         private static unsafe StackValue CreateFromObject(object value)
         {

@@ -260,6 +260,11 @@ public partial class MethodInterpreter
             Thread.MemoryBarrier();
             return result;
         }
+
+        public BarrieredAccessor(MethodInterpreter.StackValue a)
+        {
+            this.target = a;
+        }
     }
 
     /// <summary>

@@ -51,6 +51,8 @@ public partial class Arithmetic
             StackValue sum = CallFactory.Add(pointer, new IntValue(8), false, false);
             Assert.Equal(1008L, sum.AsInt64());
             Assert.Equal(typeof(int*), sum.GetValueType());
+            Assert.True(sum.ToBoolean());
+            Assert.False(CallFactory.Add(pointer, new IntValue(-1000), false, false).ToBoolean());
         }
 
         [Fact]
