@@ -48,7 +48,7 @@ public partial class Arithmetic
 
 		public override float AsSingle()
 		{
-			return (float)intValue;
+			return intValue;
 		}
 
 		public override TypeCode GetTypeCode()
@@ -58,7 +58,7 @@ public partial class Arithmetic
 
 		public override long AsInt64()
 		{
-			return (long)intValue;
+			return intValue;
 		}
 
 		/// <summary>
@@ -98,8 +98,7 @@ public partial class Arithmetic
 		/// </summary>
 		public override StackValue Unwrap()
 		{
-			int a = intValue;
-			return new IntValue(a);
+			return new IntValue(intValue);
 		}
 
 		/// <summary>
@@ -107,8 +106,7 @@ public partial class Arithmetic
 		/// </summary>
 		public override StackValue Resolve()
 		{
-			int a = intValue;
-			return new UInt32Value((uint)a);
+			return new UInt32Value((uint)intValue);
 		}
 
 		public override object GetValue()
@@ -120,9 +118,9 @@ public partial class Arithmetic
 		/// Convert.ToInt32 throws OverflowException for out-of-range numbers and FormatException
 		/// for unparsable strings. A null argument yields 0.
 		/// </summary>
-		public override void SetValue(object a)
+		public override void SetValue(object value)
 		{
-			intValue = Convert.ToInt32(a);
+			intValue = Convert.ToInt32(value);
 		}
 
 		public override Type GetValueType()
@@ -138,96 +136,95 @@ public partial class Arithmetic
 			return new Int64Value(isUnsigned ? (long)(uint)intValue : intValue).ConvertTo(type, isUnsigned);
 		}
 
-		public static StackValue Compare(StackValue a, StackValue b, bool e)
+		public static StackValue Compare(StackValue left, StackValue right, bool isUnsigned)
 		{
-			if (e)
+			if (isUnsigned)
 			{
-				var x = a.AsUInt32();
-				var y = b.AsUInt32();
+				var x = left.AsUInt32();
+				var y = right.AsUInt32();
 				return new IntValue(x == y ? 16 : (x <= y ? 1 : 2));
 			}
-			var i = a.AsInt32();
-			var j = b.AsInt32();
+			var i = left.AsInt32();
+			var j = right.AsInt32();
 			return new IntValue(i == j ? 16 : (i <= j ? 1 : 2));
 		}
 
-		public static StackValue Multiply(StackValue a, StackValue b, bool e, bool h)
+		public static StackValue Multiply(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
 		{
-			// h selects unsigned operands and e selects overflow checking. A checked unsigned
-			// product above uint.MaxValue throws OverflowException. The unchecked result is then
-			// reinterpreted as int bits.
-			if (h)
+			// A checked unsigned product above uint.MaxValue throws OverflowException. The
+			// unchecked result is then reinterpreted as int bits.
+			if (isUnsigned)
 			{
-				var x = a.AsUInt32();
-				var y = b.AsUInt32();
-				return new IntValue((int)(e ? checked(x * y) : (x * y)));
+				var x = left.AsUInt32();
+				var y = right.AsUInt32();
+				return new IntValue((int)(checkOverflow ? checked(x * y) : (x * y)));
 			}
-			return new IntValue((e ? checked(a.AsInt32() * b.AsInt32()) : (a.AsInt32() * b.AsInt32())));
+			return new IntValue((checkOverflow ? checked(left.AsInt32() * right.AsInt32()) : (left.AsInt32() * right.AsInt32())));
 		}
 
-		public static StackValue Add(StackValue a, StackValue b, bool e, bool h)
+		public static StackValue Add(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
 		{
-			if (h)
+			if (isUnsigned)
 			{
-				var x = a.AsUInt32();
-				var y = b.AsUInt32();
-				return new IntValue((int)(e ? checked(x + y) : (x + y)));
+				var x = left.AsUInt32();
+				var y = right.AsUInt32();
+				return new IntValue((int)(checkOverflow ? checked(x + y) : (x + y)));
 			}
-			return new IntValue((e ? checked(a.AsInt32() + b.AsInt32()) : (a.AsInt32() + b.AsInt32())));
+			return new IntValue((checkOverflow ? checked(left.AsInt32() + right.AsInt32()) : (left.AsInt32() + right.AsInt32())));
 		}
 
-		public static StackValue Divide(StackValue a, StackValue b, bool e)
+		public static StackValue Divide(StackValue left, StackValue right, bool isUnsigned)
 		{
-			// e selects unsigned division, so -2 / 2 gives 0x7FFFFFFF instead of -1. A zero
-			// divisor throws DivideByZeroException on both paths. On the signed path, int.MinValue
-			// / -1 throws OverflowException.
-			if (e)
+			// Unsigned division gives 0x7FFFFFFF for -2 / 2 instead of -1. A zero divisor throws
+			// DivideByZeroException on both paths. On the signed path, int.MinValue / -1 throws
+			// OverflowException.
+			if (isUnsigned)
 			{
-				return new IntValue((int)(a.AsUInt32() / b.AsUInt32()));
+				return new IntValue((int)(left.AsUInt32() / right.AsUInt32()));
 			}
-			return new IntValue(a.AsInt32() / b.AsInt32());
+			return new IntValue(left.AsInt32() / right.AsInt32());
 		}
 
-		public static StackValue ShiftRight(StackValue a, StackValue b, bool e)
+		public static StackValue ShiftRight(StackValue left, StackValue right, bool isUnsigned)
 		{
 			// C# masks an int shift count to its low 5 bits, so this unmasked unsigned shift
 			// treats a count of 33 the same as 1, just like the explicit mask on the signed path.
-			if (e)
+			if (isUnsigned)
 			{
-				return new IntValue((int)(a.AsUInt32() >> b.AsInt32()));
+				return new IntValue((int)(left.AsUInt32() >> right.AsInt32()));
 			}
-			return new IntValue(a.AsInt32() >> (b.AsInt32() & 0x1f));
+			return new IntValue(left.AsInt32() >> (right.AsInt32() & 0x1f));
 		}
 
-		public static StackValue Subtract(StackValue a, StackValue b, bool e, bool h)
+		public static StackValue Subtract(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
 		{
-			// A checked unsigned subtraction throws whenever b is greater than a, even when the
-			// signed values would not overflow.
-			if (h)
+			// A checked unsigned subtraction throws whenever right is greater than left, even when
+			// the signed values would not overflow.
+			if (isUnsigned)
 			{
-				return new IntValue((int)(e ? checked(a.AsUInt32() - b.AsUInt32()) : (a.AsUInt32() - b.AsUInt32())));
+				return new IntValue((int)(checkOverflow ? checked(left.AsUInt32() - right.AsUInt32()) : (left.AsUInt32() - right.AsUInt32())));
 			}
-			return new IntValue((e ? checked(a.AsInt32() - b.AsInt32()) : (a.AsInt32() - b.AsInt32())));
+			return new IntValue((checkOverflow ? checked(left.AsInt32() - right.AsInt32()) : (left.AsInt32() - right.AsInt32())));
 		}
 
-		public static StackValue Negate(StackValue a)
+		public static StackValue Negate(StackValue operand)
 		{
-			return new IntValue(-a.AsInt32());
+			return new IntValue(-operand.AsInt32());
 		}
 
-		public static StackValue BitwiseOr(StackValue a, StackValue b)
+		public static StackValue BitwiseOr(StackValue left, StackValue right)
 		{
-			return new IntValue(a.AsInt32() | b.AsInt32());
+			return new IntValue(left.AsInt32() | right.AsInt32());
 		}
 
-		public static StackValue BitwiseXor(StackValue a, StackValue b)
+		public static StackValue BitwiseXor(StackValue left, StackValue right)
 		{
-			return new IntValue(a.AsInt32() ^ b.AsInt32());
+			return new IntValue(left.AsInt32() ^ right.AsInt32());
 		}
 
-		public static StackValue BitwiseNot(StackValue a)
+		public static StackValue BitwiseNot(StackValue operand)
 		{
-			return new IntValue(~a.AsInt32());
+			return new IntValue(~operand.AsInt32());
 		}
 
 		public IntValue(int value)
