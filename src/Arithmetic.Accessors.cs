@@ -13,13 +13,13 @@ public partial class Arithmetic {
         {
             // Routing through the owner lets an owner that holds a struct copy, such as an array
             // element, write the changed copy back.
-            this.accessor.SetFieldValue(this.field, value);
+            this.owner.SetFieldValue(this.field, value);
         }
 
         public FieldAccessor(System.Reflection.FieldInfo fieldInfo, Arithmetic.StackValue owner)
         {
             this.field = fieldInfo;
-            this.accessor = owner;
+            this.owner = owner;
         }
     }
 
@@ -249,9 +249,9 @@ public partial class Arithmetic {
             return new Arithmetic.Int64Value(value.ToInt64());
         }
 
-        public override object ConvertTo(System.Type type, bool strict)
+        public override object ConvertTo(System.Type type, bool isUnsigned)
         {
-            return this.inner.ConvertTo(type, strict);
+            return this.inner.ConvertTo(type, isUnsigned);
         }
 
         public override object GetValue()
@@ -261,7 +261,7 @@ public partial class Arithmetic {
 
         public override unsafe void* ToPointer()
         {
-            return ((System.IntPtr)this.pointer).ToPointer();
+            return this.pointer.ToPointer();
         }
 
         public override short AsInt16()
@@ -360,9 +360,9 @@ public partial class Arithmetic {
             return this.inner.AsIntPtr();
         }
 
-        public override object ConvertTo(System.Type type, bool strict)
+        public override object ConvertTo(System.Type type, bool isUnsigned)
         {
-            return this.inner.ConvertTo(type, strict);
+            return this.inner.ConvertTo(type, isUnsigned);
         }
 
         public override ushort AsUInt16()
@@ -372,7 +372,7 @@ public partial class Arithmetic {
 
         public override unsafe void* ToPointer()
         {
-            return ((System.UIntPtr)this.pointer).ToPointer();
+            return this.pointer.ToPointer();
         }
 
         private static Arithmetic.StackValue CreateFromUIntPtr(System.UIntPtr value)
@@ -525,9 +525,9 @@ public partial class Arithmetic {
             return this.inner.AsSByte();
         }
 
-        public override object ConvertTo(System.Type type, bool strict)
+        public override object ConvertTo(System.Type type, bool isUnsigned)
         {
-            return this.inner.ConvertTo(type, strict);
+            return this.inner.ConvertTo(type, isUnsigned);
         }
 
         public override System.Type GetValueType()

@@ -542,13 +542,13 @@ public partial class Arithmetic
 
     private sealed partial class FieldAccessor : AccessorBase
     {
-        private StackValue accessor;
+        private StackValue owner;
 
         private FieldInfo field;
 
         public override StackValue Unwrap()
         {
-            return new FieldAccessor(field, accessor);
+            return new FieldAccessor(field, owner);
         }
 
         public override object GetValue()
@@ -556,13 +556,13 @@ public partial class Arithmetic
             object target;
             // A struct behind a pointer is marshaled into a fresh boxed copy, and the field is
             // read from that copy. Later changes to the memory are not seen by this read.
-            if (accessor.GetValueType().IsPointer && field.DeclaringType.IsValueType)
+            if (owner.GetValueType().IsPointer && field.DeclaringType.IsValueType)
             {
-                target = Marshal.PtrToStructure(accessor.AsIntPtr(), field.DeclaringType);
+                target = Marshal.PtrToStructure(owner.AsIntPtr(), field.DeclaringType);
             }
             else
             {
-                target = accessor.GetValue();
+                target = owner.GetValue();
             }
             return field.GetValue(target);
         }
