@@ -227,9 +227,9 @@ public partial class MethodInterpreter
             this.target.SetValue(a);
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
-            long result = (this.target).ToInt642();
+            long result = (this.target).ToInt64();
             Thread.MemoryBarrier();
             return result;
         }
@@ -531,9 +531,9 @@ public partial class MethodInterpreter
             return this.pointer;
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
-            return this.inner.ToInt642();
+            return this.inner.ToInt64();
         }
 
         public override int ToInt32()
@@ -565,7 +565,7 @@ public partial class MethodInterpreter
             return this.inner.ToInt16();
         }
 
-        public override unsafe void* ToPointer2()
+        public override unsafe void* ToPointer()
         {
             return this.pointer.ToPointer();
         }
@@ -637,9 +637,9 @@ public partial class MethodInterpreter
             return this.inner.ToByte();
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
-            return this.inner.ToInt642();
+            return this.inner.ToInt64();
         }
 
         public override Type ToSystemType()
@@ -695,7 +695,7 @@ public partial class MethodInterpreter
             return new MethodInterpreter.Int64Value((long)a.ToUInt64());
         }
 
-        public override unsafe void* ToPointer2()
+        public override unsafe void* ToPointer()
         {
             return ((UIntPtr)this.pointer).ToPointer();
         }
@@ -765,7 +765,7 @@ public partial class MethodInterpreter
             }
             else
             {
-                i = this.ToInt642();
+                i = this.ToInt64();
             }
             return new IntPtr(i);
         }

@@ -103,9 +103,9 @@ public partial class MethodInterpreter
             return inner.ToDouble();
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
-            return inner.ToInt642();
+            return inner.ToInt64();
         }
 
         public EnumAccessor(Enum value)

@@ -48,7 +48,7 @@ public partial class MethodInterpreter
         {
             return (ulong)longValue;
         }
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return (long)longValue;
         }
@@ -75,7 +75,7 @@ public partial class MethodInterpreter
         /// The pointer is taken from ToIntPtr, so on a 32-bit process it uses the truncated low 32
         /// bits.
         /// </summary>
-        public override unsafe void* ToPointer2()
+        public override unsafe void* ToPointer()
         {
             return ToIntPtr().ToPointer();
         }
@@ -109,7 +109,7 @@ public partial class MethodInterpreter
         {
             if (e)
                 return new Int64Value((long)(a.ToUInt64() >> (b.ToInt32() & 0x3f)));
-            var x = a.ToInt642();
+            var x = a.ToInt64();
             var y = b.ToInt32();
             return new Int64Value(x >> (y & 0x3f));
         }
@@ -117,66 +117,66 @@ public partial class MethodInterpreter
         {
             if (e)
                 return new Int64Value((long)(a.ToUInt64() / b.ToUInt64()));
-            var x = a.ToInt642();
-            var y = b.ToInt642();
+            var x = a.ToInt64();
+            var y = b.ToInt64();
             return new Int64Value(x / y);
         }
         public static StackValue Subtract(StackValue a, StackValue b, bool e, bool h)
         {
             if (h)
                 return new Int64Value((long)(e ? checked(a.ToUInt64() - b.ToUInt64()) : (a.ToUInt64() - b.ToUInt64())));
-            var x = a.ToInt642();
-            var y = b.ToInt642();
+            var x = a.ToInt64();
+            var y = b.ToInt64();
             return new Int64Value((e ? checked(x - y) : (x - y)));
         }
         public static StackValue Remainder(StackValue a, StackValue b, bool e)
         {
             if (e)
                 return new Int64Value((long)(a.ToUInt64() % b.ToUInt64()));
-            return new Int64Value((long)(a.ToInt642() % b.ToInt642()));
+            return new Int64Value((long)(a.ToInt64() % b.ToInt64()));
         }
         public static StackValue ShiftLeft(StackValue a, StackValue b)
         {
-            var x = a.ToInt642();
+            var x = a.ToInt64();
             var z = b.ToInt32();
             return new Int64Value(x << (z & 0x3f));
         }
         public static StackValue Negate(StackValue a)
         {
-            var x = a.ToInt642();
+            var x = a.ToInt64();
             return new Int64Value(-x);
         }
         public static StackValue ExclusiveOr(StackValue a, StackValue b)
         {
-            var x = a.ToInt642();
-            var y = b.ToInt642();
+            var x = a.ToInt64();
+            var y = b.ToInt64();
             return new Int64Value(x ^ y);
         }
         public static StackValue Add(StackValue a, StackValue b, bool e, bool h)
         {
             if (h)
                 return new Int64Value((long)(e ? checked(a.ToUInt64() + b.ToUInt64()) : (a.ToUInt64() + b.ToUInt64())));
-            var x = a.ToInt642();
-            var y = b.ToInt642();
+            var x = a.ToInt64();
+            var y = b.ToInt64();
             return new Int64Value(e ? checked(x + y) : (x + y));
         }
         public static StackValue Multiply(StackValue a, StackValue b, bool e, bool h)
         {
             if (h)
                 return new Int64Value((long)(e ? checked(a.ToUInt64() * b.ToUInt64()) : (a.ToUInt64() * b.ToUInt64())));
-            var x = a.ToInt642();
-            var y = b.ToInt642();
+            var x = a.ToInt64();
+            var y = b.ToInt64();
             return new Int64Value(e ? checked(x * y) : x * y);
         }
         public static StackValue BitwiseOr(StackValue a, StackValue b)
         {
-            var x = a.ToInt642();
-            var y = b.ToInt642();
+            var x = a.ToInt64();
+            var y = b.ToInt64();
             return new Int64Value(x | y);
         }
         public static StackValue OnesComplement(StackValue a)
         {
-            var x = a.ToInt642();
+            var x = a.ToInt64();
             return new Int64Value(~x);
         }
     }

@@ -346,7 +346,7 @@ public partial class MethodInterpreter
         {
             // Values above long.MaxValue come out negative as the same 64 bits, for example
             // ulong.MaxValue gives -1.
-            return new Int64Value(ToInt642());
+            return new Int64Value(ToInt64());
         }
 
         public override int ToInt32()
@@ -355,7 +355,7 @@ public partial class MethodInterpreter
             return (int)ulongValue;
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return (long)ulongValue;
         }
@@ -446,9 +446,9 @@ public partial class MethodInterpreter
             return innerValue.ToIntPtr();
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
-            return innerValue.ToInt642();
+            return innerValue.ToInt64();
         }
 
         public override ulong ToUInt64()
@@ -559,8 +559,8 @@ public partial class MethodInterpreter
                 }
                 else
                 {
-                    long leftValue = left.ToInt642();
-                    long rightValue = right.ToInt642();
+                    long leftValue = left.ToInt64();
+                    long rightValue = right.ToInt64();
                     sum = checkOverflow ? checked(leftValue + rightValue) : leftValue + rightValue;
                 }
                 address = new IntPtr(sum);
@@ -603,8 +603,8 @@ public partial class MethodInterpreter
             }
             else
             {
-                long leftValue = left.ToInt642();
-                long rightValue = right.ToInt642();
+                long leftValue = left.ToInt64();
+                long rightValue = right.ToInt64();
                 result = leftValue == rightValue ? 16 : (leftValue <= rightValue ? 4 : 32);
             }
             return new Int32Value(result);
@@ -615,7 +615,7 @@ public partial class MethodInterpreter
             // A null object maps to address zero. A non-null value must be a
             // System.Reflection.Pointer, or Unbox throws.
             IntPtr address = value != null ? new IntPtr(Pointer.Unbox(value)) : IntPtr.Zero;
-            // The inner value matches the pointer size so that ToInt32 and ToInt642 read the full
+            // The inner value matches the pointer size so that ToInt32 and ToInt64 read the full
             // address on each bitness.
             if (IntPtr.Size == 4)
             {
@@ -649,7 +649,7 @@ public partial class MethodInterpreter
             return rawValue;
         }
 
-        public override unsafe void* ToPointer2()
+        public override unsafe void* ToPointer()
         {
             return Pointer.Unbox(rawValue);
         }

@@ -18,14 +18,14 @@ public partial class MethodInterpreter
         public override uint ToUInt32()                      { return (uint)value; }
         public override ushort ToUInt16()                    { return (ushort)value; }
         public override int ToInt32()                        { return (int)value; }
-        public override long ToInt642()                      { return (long)value; }
+        public override long ToInt64()                      { return (long)value; }
         public override short ToInt16()                      { return (short)value; }
         public override object ToObject()                    { return value; }
         public override byte ToByte()                        { return (byte)value; }
         /// <summary>
         /// The bits are reinterpreted, not range-checked. For example, ulong.MaxValue becomes -1.
         /// </summary>
-        public override Accessor ToTypedValue()              { return new Int64Value(ToInt642()); }
+        public override Accessor ToTypedValue()              { return new Int64Value(ToInt64()); }
         public override ulong ToUInt64()                     { return value; }
         public override sbyte ToSByte()                      { return (sbyte)value; }
     }
@@ -104,8 +104,8 @@ public partial class MethodInterpreter
                 }
                 else
                 {
-                    long first = left.ToInt642();
-                    long second = right.ToInt642();
+                    long first = left.ToInt64();
+                    long second = right.ToInt64();
                     result = checkOverflow ? checked(first - second) : first - second;
                 }
                 difference = new IntPtr(result);
@@ -156,8 +156,8 @@ public partial class MethodInterpreter
                 }
                 else
                 {
-                    long first = left.ToInt642();
-                    long second = right.ToInt642();
+                    long first = left.ToInt64();
+                    long second = right.ToInt64();
                     flags = first == second ? 8 : first < second ? 32 : 1;
                 }
             }
@@ -176,7 +176,7 @@ public partial class MethodInterpreter
                 return new Int32Value(((IntPtr)address).ToInt32());
             return new Int64Value(((IntPtr)address).ToInt64());
         }
-        public override long ToInt642()                      { return inner.ToInt642(); }
+        public override long ToInt64()                      { return inner.ToInt64(); }
         public override TypeCode GetTypeCode()
         {
             // AddValues, SubtractPointers and CompareAddresses all pick their arithmetic width
@@ -190,7 +190,7 @@ public partial class MethodInterpreter
         /// </summary>
         public override void SetValue(object newValue)       { pointerValue = newValue; inner = CreateFromObject(newValue); }
         public override uint ToUInt32()                      { return inner.ToUInt32(); }
-        public override unsafe void* ToPointer2()            { return Pointer.Unbox(pointerValue); }
+        public override unsafe void* ToPointer()            { return Pointer.Unbox(pointerValue); }
         public override int ToInt32()                        { return inner.ToInt32(); }
         public override sbyte ToSByte()                      { return inner.ToSByte(); }
         public static unsafe StackValue AddValues(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
@@ -225,8 +225,8 @@ public partial class MethodInterpreter
                 }
                 else
                 {
-                    long first = left.ToInt642();
-                    long second = right.ToInt642();
+                    long first = left.ToInt64();
+                    long second = right.ToInt64();
                     result = checkOverflow ? checked(first + second) : first + second;
                 }
                 sum = new IntPtr(result);

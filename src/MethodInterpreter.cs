@@ -3,23 +3,23 @@ using System;
 public partial class MethodInterpreter {
     private sealed partial class Int64Value : Accessor {
         public static StackValue ShiftLeft(StackValue left, StackValue right) {
-            long value = left.ToInt642();
+            long value = left.ToInt64();
             int count = right.ToInt32();
             // Only the low six bits of the count are used, so 65 shifts by 1 and -1 shifts by 63.
             return new Int64Value(value << (count & 63));
         }
 
         public static StackValue BitwiseOr(StackValue left, StackValue right) {
-            return new Int64Value(left.ToInt642() | right.ToInt642());
+            return new Int64Value(left.ToInt64() | right.ToInt64());
         }
 
-        public override long ToInt642() {
+        public override long ToInt64() {
             return longValue;
         }
 
         public static StackValue Negate(StackValue operand) {
             // Negating long.MinValue wraps back to long.MinValue instead of throwing.
-            return new Int64Value(unchecked(-operand.ToInt642()));
+            return new Int64Value(unchecked(-operand.ToInt64()));
         }
 
         public override ushort ToUInt16() {
@@ -27,7 +27,7 @@ public partial class MethodInterpreter {
         }
 
         public static StackValue OnesComplement(StackValue operand) {
-            return new Int64Value(~operand.ToInt642());
+            return new Int64Value(~operand.ToInt64());
         }
 
         public override uint ToUInt32() {
@@ -54,8 +54,8 @@ public partial class MethodInterpreter {
                 result = unchecked((long)difference);
             }
             else {
-                long x = left.ToInt642();
-                long y = right.ToInt642();
+                long x = left.ToInt64();
+                long y = right.ToInt64();
                 result = checkOverflow ? checked(x - y) : unchecked(x - y);
             }
             return new Int64Value(result);
@@ -85,8 +85,8 @@ public partial class MethodInterpreter {
                 ulong divisor = right.ToUInt64();
                 return new Int64Value(unchecked((long)(dividend % divisor)));
             }
-            long signedDividend = left.ToInt642();
-            long signedDivisor = right.ToInt642();
+            long signedDividend = left.ToInt64();
+            long signedDivisor = right.ToInt64();
             // As with Divide, a zero divisor throws, and long.MinValue % -1 also throws
             // OverflowException.
             return new Int64Value(signedDividend % signedDivisor);
@@ -118,16 +118,16 @@ public partial class MethodInterpreter {
                 result = unchecked((long)product);
             }
             else {
-                long x = left.ToInt642();
-                long y = right.ToInt642();
+                long x = left.ToInt64();
+                long y = right.ToInt64();
                 result = checkOverflow ? checked(x * y) : unchecked(x * y);
             }
             return new Int64Value(result);
         }
 
         public static StackValue BitwiseXor(StackValue left, StackValue right) {
-            long x = left.ToInt642();
-            long y = right.ToInt642();
+            long x = left.ToInt64();
+            long y = right.ToInt64();
             return new Int64Value(x ^ y);
         }
 
@@ -147,8 +147,8 @@ public partial class MethodInterpreter {
                 }
             }
             else {
-                long x = left.ToInt642();
-                long y = right.ToInt642();
+                long x = left.ToInt64();
+                long y = right.ToInt64();
                 if (x == y) {
                     result = 8;
                 }
@@ -222,7 +222,7 @@ public partial class MethodInterpreter {
             return unchecked((sbyte)singleValue);
         }
 
-        public override long ToInt642() {
+        public override long ToInt64() {
             return unchecked((long)singleValue);
         }
 
