@@ -30,8 +30,7 @@ public partial class MethodInterpreter
         }
         public override StackValue Clone()
         {
-            long a = longValue;
-            return new Int64Value(a);
+            return new Int64Value(longValue);
         }
         /// <summary>
         /// A float holds only 24 significant bits, so large longs lose their low digits here.
@@ -50,22 +49,22 @@ public partial class MethodInterpreter
         }
         public override long ToInt64()
         {
-            return (long)longValue;
+            return longValue;
         }
         public override IntPtr ToIntPtr()
         {
             // On a 32-bit process, IntPtr(long) throws OverflowException for values outside the
             // int range. Truncating to the low 32 bits first makes the conversion wrap instead of
             // throwing.
-            long a = System.IntPtr.Size == 4 ? ((int)longValue) : longValue;
-            return new System.IntPtr(a);
+            long value = System.IntPtr.Size == 4 ? ((int)longValue) : longValue;
+            return new System.IntPtr(value);
         }
         public override UIntPtr ToUIntPtr()
         {
             // This is the unsigned counterpart: on a 32-bit process only the low 32 bits are kept,
             // so UIntPtr(ulong) does not throw.
-            long a = System.UIntPtr.Size == 4 ? ((uint)longValue) : longValue;
-            return new System.UIntPtr((ulong)a);
+            long value = System.UIntPtr.Size == 4 ? ((uint)longValue) : longValue;
+            return new System.UIntPtr((ulong)value);
         }
         public override ushort ToUInt16()
         {
@@ -101,82 +100,82 @@ public partial class MethodInterpreter
         /// Convert.ToInt64 throws OverflowException for out-of-range input, and a null argument
         /// yields 0.
         /// </summary>
-        public override void SetValue(object a)
+        public override void SetValue(object value)
         {
-            longValue = Convert.ToInt64(a);
+            longValue = Convert.ToInt64(value);
         }
-        public static StackValue ShiftRight(StackValue a, StackValue b, bool e)
+        public static StackValue ShiftRight(StackValue left, StackValue right, bool isUnsigned)
         {
-            if (e)
-                return new Int64Value((long)(a.ToUInt64() >> (b.ToInt32() & 0x3f)));
-            var x = a.ToInt64();
-            var y = b.ToInt32();
+            if (isUnsigned)
+                return new Int64Value((long)(left.ToUInt64() >> (right.ToInt32() & 0x3f)));
+            var x = left.ToInt64();
+            var y = right.ToInt32();
             return new Int64Value(x >> (y & 0x3f));
         }
-        public static StackValue Divide(StackValue a, StackValue b, bool e)
+        public static StackValue Divide(StackValue left, StackValue right, bool isUnsigned)
         {
-            if (e)
-                return new Int64Value((long)(a.ToUInt64() / b.ToUInt64()));
-            var x = a.ToInt64();
-            var y = b.ToInt64();
+            if (isUnsigned)
+                return new Int64Value((long)(left.ToUInt64() / right.ToUInt64()));
+            var x = left.ToInt64();
+            var y = right.ToInt64();
             return new Int64Value(x / y);
         }
-        public static StackValue Subtract(StackValue a, StackValue b, bool e, bool h)
+        public static StackValue Subtract(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
         {
-            if (h)
-                return new Int64Value((long)(e ? checked(a.ToUInt64() - b.ToUInt64()) : (a.ToUInt64() - b.ToUInt64())));
-            var x = a.ToInt64();
-            var y = b.ToInt64();
-            return new Int64Value((e ? checked(x - y) : (x - y)));
+            if (isUnsigned)
+                return new Int64Value((long)(checkOverflow ? checked(left.ToUInt64() - right.ToUInt64()) : (left.ToUInt64() - right.ToUInt64())));
+            var x = left.ToInt64();
+            var y = right.ToInt64();
+            return new Int64Value((checkOverflow ? checked(x - y) : (x - y)));
         }
-        public static StackValue Remainder(StackValue a, StackValue b, bool e)
+        public static StackValue Remainder(StackValue left, StackValue right, bool isUnsigned)
         {
-            if (e)
-                return new Int64Value((long)(a.ToUInt64() % b.ToUInt64()));
-            return new Int64Value((long)(a.ToInt64() % b.ToInt64()));
+            if (isUnsigned)
+                return new Int64Value((long)(left.ToUInt64() % right.ToUInt64()));
+            return new Int64Value(left.ToInt64() % right.ToInt64());
         }
-        public static StackValue ShiftLeft(StackValue a, StackValue b)
+        public static StackValue ShiftLeft(StackValue left, StackValue right)
         {
-            var x = a.ToInt64();
-            var z = b.ToInt32();
-            return new Int64Value(x << (z & 0x3f));
+            var x = left.ToInt64();
+            var count = right.ToInt32();
+            return new Int64Value(x << (count & 0x3f));
         }
-        public static StackValue Negate(StackValue a)
+        public static StackValue Negate(StackValue operand)
         {
-            var x = a.ToInt64();
+            var x = operand.ToInt64();
             return new Int64Value(-x);
         }
-        public static StackValue ExclusiveOr(StackValue a, StackValue b)
+        public static StackValue ExclusiveOr(StackValue left, StackValue right)
         {
-            var x = a.ToInt64();
-            var y = b.ToInt64();
+            var x = left.ToInt64();
+            var y = right.ToInt64();
             return new Int64Value(x ^ y);
         }
-        public static StackValue Add(StackValue a, StackValue b, bool e, bool h)
+        public static StackValue Add(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
         {
-            if (h)
-                return new Int64Value((long)(e ? checked(a.ToUInt64() + b.ToUInt64()) : (a.ToUInt64() + b.ToUInt64())));
-            var x = a.ToInt64();
-            var y = b.ToInt64();
-            return new Int64Value(e ? checked(x + y) : (x + y));
+            if (isUnsigned)
+                return new Int64Value((long)(checkOverflow ? checked(left.ToUInt64() + right.ToUInt64()) : (left.ToUInt64() + right.ToUInt64())));
+            var x = left.ToInt64();
+            var y = right.ToInt64();
+            return new Int64Value(checkOverflow ? checked(x + y) : (x + y));
         }
-        public static StackValue Multiply(StackValue a, StackValue b, bool e, bool h)
+        public static StackValue Multiply(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
         {
-            if (h)
-                return new Int64Value((long)(e ? checked(a.ToUInt64() * b.ToUInt64()) : (a.ToUInt64() * b.ToUInt64())));
-            var x = a.ToInt64();
-            var y = b.ToInt64();
-            return new Int64Value(e ? checked(x * y) : x * y);
+            if (isUnsigned)
+                return new Int64Value((long)(checkOverflow ? checked(left.ToUInt64() * right.ToUInt64()) : (left.ToUInt64() * right.ToUInt64())));
+            var x = left.ToInt64();
+            var y = right.ToInt64();
+            return new Int64Value(checkOverflow ? checked(x * y) : x * y);
         }
-        public static StackValue BitwiseOr(StackValue a, StackValue b)
+        public static StackValue BitwiseOr(StackValue left, StackValue right)
         {
-            var x = a.ToInt64();
-            var y = b.ToInt64();
+            var x = left.ToInt64();
+            var y = right.ToInt64();
             return new Int64Value(x | y);
         }
-        public static StackValue OnesComplement(StackValue a)
+        public static StackValue OnesComplement(StackValue operand)
         {
-            var x = a.ToInt64();
+            var x = operand.ToInt64();
             return new Int64Value(~x);
         }
     }
