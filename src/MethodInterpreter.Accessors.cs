@@ -10,13 +10,13 @@ public partial class MethodInterpreter
         /// Only null or a boxed value type is accepted; any reference-type object throws
         /// ArgumentException, so this slot can never hold a class instance.
         /// </summary>
-        public override void SetValue(object a)
+        public override void SetValue(object value)
         {
-            if (a != null && !(a is ValueType))
+            if (value != null && !(value is ValueType))
             {
                 throw new ArgumentException();
             }
-            this.source = a;
+            this.source = value;
         }
 
         public override object GetValue()
@@ -42,9 +42,9 @@ public partial class MethodInterpreter
         /// The cast throws InvalidCastException for any non-array object; null is accepted and
         /// makes ToBoolean false.
         /// </summary>
-        public override void SetValue(object a)
+        public override void SetValue(object value)
         {
-            this.array = (Array)a;
+            this.array = (Array)value;
         }
 
         public override bool ToBoolean()
@@ -78,9 +78,9 @@ public partial class MethodInterpreter
     {
         private MethodInterpreter.StackValue inner;
 
-        public override void SetValue(object a)
+        public override void SetValue(object value)
         {
-            this.inner.SetValue(a);
+            this.inner.SetValue(value);
         }
 
         public override Type ToSystemType()
@@ -106,9 +106,9 @@ public partial class MethodInterpreter
             return new MethodInterpreter.ForwardingAccessor(this.inner);
         }
 
-        public override void SetFieldValue(global::System.Reflection.FieldInfo a, object b)
+        public override void SetFieldValue(global::System.Reflection.FieldInfo field, object value)
         {
-            this.inner.SetFieldValue(a, b);
+            this.inner.SetFieldValue(field, value);
         }
 
         public override object GetValue()
@@ -116,9 +116,9 @@ public partial class MethodInterpreter
             return this.inner.GetValue();
         }
 
-        public ForwardingAccessor(MethodInterpreter.StackValue a)
+        public ForwardingAccessor(MethodInterpreter.StackValue inner)
         {
-            this.inner = a;
+            this.inner = inner;
         }
     }
 
@@ -138,10 +138,10 @@ public partial class MethodInterpreter
             return result;
         }
 
-        public override void SetFieldValue(global::System.Reflection.FieldInfo a, object b)
+        public override void SetFieldValue(global::System.Reflection.FieldInfo field, object value)
         {
             Thread.MemoryBarrier();
-            this.target.SetFieldValue(a, b);
+            this.target.SetFieldValue(field, value);
         }
 
         public override byte ToByte()
@@ -153,14 +153,14 @@ public partial class MethodInterpreter
 
         public override bool ToBoolean()
         {
-            bool result = (this.target).ToBoolean();
+            bool result = this.target.ToBoolean();
             Thread.MemoryBarrier();
             return result;
         }
 
         public override ushort ToUInt16()
         {
-            ushort result = (this.target).ToUInt16();
+            ushort result = this.target.ToUInt16();
             Thread.MemoryBarrier();
             return result;
         }
@@ -201,14 +201,14 @@ public partial class MethodInterpreter
 
         public override int ToInt32()
         {
-            int result = (this.target).ToInt32();
+            int result = this.target.ToInt32();
             Thread.MemoryBarrier();
             return result;
         }
 
         public override sbyte ToSByte()
         {
-            sbyte result = (this.target).ToSByte();
+            sbyte result = this.target.ToSByte();
             Thread.MemoryBarrier();
             return result;
         }
@@ -221,22 +221,22 @@ public partial class MethodInterpreter
             return this;
         }
 
-        public override void SetValue(object a)
+        public override void SetValue(object value)
         {
             Thread.MemoryBarrier();
-            this.target.SetValue(a);
+            this.target.SetValue(value);
         }
 
         public override long ToInt64()
         {
-            long result = (this.target).ToInt64();
+            long result = this.target.ToInt64();
             Thread.MemoryBarrier();
             return result;
         }
 
         public override float ToSingle()
         {
-            float result = (this.target).ToSingle();
+            float result = this.target.ToSingle();
             Thread.MemoryBarrier();
             return result;
         }
@@ -256,14 +256,14 @@ public partial class MethodInterpreter
 
         public override short ToInt16()
         {
-            short result = (this.target).ToInt16();
+            short result = this.target.ToInt16();
             Thread.MemoryBarrier();
             return result;
         }
 
-        public BarrieredAccessor(MethodInterpreter.StackValue a)
+        public BarrieredAccessor(MethodInterpreter.StackValue target)
         {
-            this.target = a;
+            this.target = target;
         }
     }
 
@@ -300,19 +300,19 @@ public partial class MethodInterpreter
         /// The second value gets whatever the first actually stored after its own conversion, not
         /// the raw argument, so the order of these two calls matters.
         /// </summary>
-        public override void SetValue(object a)
+        public override void SetValue(object value)
         {
-            this.first.SetValue(a);
+            this.first.SetValue(value);
             this.second.SetValue(this.first.GetValue());
         }
 
         /// <summary>
         /// The first argument is the one read back; the second only mirrors writes.
         /// </summary>
-        public BinaryValue(MethodInterpreter.StackValue a, MethodInterpreter.StackValue b)
+        public BinaryValue(MethodInterpreter.StackValue first, MethodInterpreter.StackValue second)
         {
-            this.first = a;
-            this.second = b;
+            this.first = first;
+            this.second = second;
         }
     }
 
@@ -350,9 +350,9 @@ public partial class MethodInterpreter
         /// The write is delegated to the holder so it can put a modified boxed struct back where it
         /// came from.
         /// </summary>
-        public override void SetValue(object a)
+        public override void SetValue(object value)
         {
-            this.instance.SetFieldValue(this.fieldInfo, a);
+            this.instance.SetFieldValue(this.fieldInfo, value);
         }
 
         public override Type ToSystemType()
@@ -363,10 +363,10 @@ public partial class MethodInterpreter
         /// <summary>
         /// Field first, then the object or pointer that owns it.
         /// </summary>
-        public FieldAccessor(global::System.Reflection.FieldInfo a, MethodInterpreter.StackValue b)
+        public FieldAccessor(global::System.Reflection.FieldInfo fieldInfo, MethodInterpreter.StackValue instance)
         {
-            this.fieldInfo = a;
-            this.instance = b;
+            this.fieldInfo = fieldInfo;
+            this.instance = instance;
         }
     }
 
@@ -386,10 +386,10 @@ public partial class MethodInterpreter
         /// the box must then be stored back into the array or the change is lost. Reference-type
         /// elements are changed in place, so no write-back is needed.
         /// </summary>
-        public override void SetFieldValue(global::System.Reflection.FieldInfo a, object b)
+        public override void SetFieldValue(global::System.Reflection.FieldInfo field, object value)
         {
             object obj = this.GetValue();
-            a.SetValue(obj, b);
+            field.SetValue(obj, value);
             if (obj is ValueType)
             {
                 this.SetValue(obj);
@@ -412,40 +412,40 @@ public partial class MethodInterpreter
         /// byte array gives 200, and storing 300 throws OverflowException. Other element types pass
         /// through unchanged.
         /// </summary>
-        public override void SetValue(object a)
+        public override void SetValue(object value)
         {
             TypeCode typeCode = Type.GetTypeCode(this.array.GetType().GetElementType());
             switch (typeCode)
             {
                 case TypeCode.Char:
-                    a = Convert.ToChar(a);
+                    value = Convert.ToChar(value);
                     break;
                 case TypeCode.SByte:
-                    a = Convert.ToSByte(a);
+                    value = Convert.ToSByte(value);
                     break;
                 case TypeCode.Byte:
-                    a = Convert.ToByte(a);
+                    value = Convert.ToByte(value);
                     break;
                 case TypeCode.Int16:
-                    a = Convert.ToInt16(a);
+                    value = Convert.ToInt16(value);
                     break;
                 case TypeCode.UInt16:
-                    a = Convert.ToUInt16(a);
+                    value = Convert.ToUInt16(value);
                     break;
                 case TypeCode.Int32:
-                    a = Convert.ToInt32(a);
+                    value = Convert.ToInt32(value);
                     break;
                 case TypeCode.UInt32:
-                    a = Convert.ToUInt32(a);
+                    value = Convert.ToUInt32(value);
                     break;
                 case TypeCode.Int64:
-                    a = Convert.ToInt64(a);
+                    value = Convert.ToInt64(value);
                     break;
                 case TypeCode.UInt64:
-                    a = Convert.ToUInt64(a);
+                    value = Convert.ToUInt64(value);
                     break;
             }
-            this.array.SetValue(a, this.index);
+            this.array.SetValue(value, this.index);
         }
     }
 
@@ -468,9 +468,9 @@ public partial class MethodInterpreter
             return this.method;
         }
 
-        public override void SetValue(object a)
+        public override void SetValue(object value)
         {
-            this.method = (global::System.Reflection.MethodBase)a;
+            this.method = (global::System.Reflection.MethodBase)value;
         }
 
         public override bool ToBoolean()
@@ -486,9 +486,9 @@ public partial class MethodInterpreter
             return this.method.MethodHandle.GetFunctionPointer();
         }
 
-        public MethodBaseAccessor(global::System.Reflection.MethodBase a)
+        public MethodBaseAccessor(global::System.Reflection.MethodBase method)
         {
-            this.method = a;
+            this.method = method;
         }
     }
 
@@ -502,13 +502,13 @@ public partial class MethodInterpreter
         /// The numeric view matches the native pointer width: a 4-byte pointer becomes an
         /// Int32Value and an 8-byte one an Int64Value.
         /// </summary>
-        private static MethodInterpreter.StackValue FromIntPtr(IntPtr a)
+        private static MethodInterpreter.StackValue FromIntPtr(IntPtr value)
         {
             if (4 == IntPtr.Size)
             {
-                return new MethodInterpreter.Int32Value(a.ToInt32());
+                return new MethodInterpreter.Int32Value(value.ToInt32());
             }
-            return new MethodInterpreter.Int64Value(a.ToInt64());
+            return new MethodInterpreter.Int64Value(value.ToInt64());
         }
 
         public override ushort ToUInt16()
@@ -555,9 +555,9 @@ public partial class MethodInterpreter
             return this.pointer;
         }
 
-        public override object ConvertTo(Type a, bool b)
+        public override object ConvertTo(Type type, bool isUnsigned)
         {
-            return this.inner.ConvertTo(a, b);
+            return this.inner.ConvertTo(type, isUnsigned);
         }
 
         public override short ToInt16()
@@ -582,16 +582,16 @@ public partial class MethodInterpreter
 
         public override bool ToBoolean()
         {
-            return (IntPtr)this.pointer != IntPtr.Zero;
+            return this.pointer != IntPtr.Zero;
         }
 
         /// <summary>
         /// Throws on anything that is not a boxed IntPtr. The integer view is rebuilt here so it
         /// never lags behind the pointer.
         /// </summary>
-        public override void SetValue(object a)
+        public override void SetValue(object value)
         {
-            this.pointer = (IntPtr)a;
+            this.pointer = (IntPtr)value;
             this.inner = MethodInterpreter.IntPtrAccessor.FromIntPtr(this.pointer);
         }
 
@@ -671,9 +671,9 @@ public partial class MethodInterpreter
         /// Throws on anything that is not a boxed UIntPtr. The signed integer view is rebuilt on
         /// every write.
         /// </summary>
-        public override void SetValue(object a)
+        public override void SetValue(object value)
         {
-            this.pointer = (nuint)a;
+            this.pointer = (nuint)value;
             this.inner = MethodInterpreter.UIntPtrAccessor.FromUIntPtr(this.pointer);
         }
 
@@ -686,18 +686,18 @@ public partial class MethodInterpreter
         /// Stored as a signed value of the same width, so without overflow checking in the build
         /// the bits are kept unchanged. On a 32-bit process 0xFFFFFFFF is held as -1.
         /// </summary>
-        private static MethodInterpreter.StackValue FromUIntPtr(UIntPtr a)
+        private static MethodInterpreter.StackValue FromUIntPtr(UIntPtr value)
         {
             if (4 == IntPtr.Size)
             {
-                return new MethodInterpreter.Int32Value((int)a.ToUInt32());
+                return new MethodInterpreter.Int32Value((int)value.ToUInt32());
             }
-            return new MethodInterpreter.Int64Value((long)a.ToUInt64());
+            return new MethodInterpreter.Int64Value((long)value.ToUInt64());
         }
 
         public override unsafe void* ToPointer()
         {
-            return ((UIntPtr)this.pointer).ToPointer();
+            return this.pointer.ToPointer();
         }
 
         public override ulong ToUInt64()
@@ -722,7 +722,7 @@ public partial class MethodInterpreter
 
         public override bool ToBoolean()
         {
-            return (nuint)this.pointer != System.UIntPtr.Zero;
+            return this.pointer != System.UIntPtr.Zero;
         }
 
         /// <summary>
@@ -736,13 +736,12 @@ public partial class MethodInterpreter
 
         public override MethodInterpreter.StackValue Clone()
         {
-            nuint a = this.pointer;
-            return new MethodInterpreter.UIntPtrAccessor(a);
+            return new MethodInterpreter.UIntPtrAccessor(this.pointer);
         }
 
-        public override object ConvertTo(Type a, bool b)
+        public override object ConvertTo(Type type, bool isUnsigned)
         {
-            return this.inner.ConvertTo(a, b);
+            return this.inner.ConvertTo(type, isUnsigned);
         }
     }
 
