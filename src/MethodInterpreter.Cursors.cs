@@ -61,9 +61,9 @@ public partial class MethodInterpreter
             return new UIntPtr(value);
         }
 
-        public override object ConvertTo(Type type, bool flag)
+        public override object ConvertTo(Type type, bool isUnsigned)
         {
-            return inner.ConvertTo(type, flag);
+            return inner.ConvertTo(type, isUnsigned);
         }
 
         public override Type ToSystemType()
@@ -241,7 +241,7 @@ public partial class MethodInterpreter
         }
     }
 
-    private sealed class FieldAccessor2 : AccessorBase
+    private sealed class CursorFieldAccessor : AccessorBase
     {
         private object target;
         private FieldInfo field;
@@ -249,7 +249,7 @@ public partial class MethodInterpreter
         public override StackValue Clone()
         {
             // The clone shares the same target and field, so both reach the same cursor.
-            return new FieldAccessor2(field, target);
+            return new CursorFieldAccessor(field, target);
         }
 
         /// <summary>
@@ -268,7 +268,7 @@ public partial class MethodInterpreter
             return cursor.GetValue();
         }
 
-        public FieldAccessor2(FieldInfo field, object target)
+        public CursorFieldAccessor(FieldInfo field, object target)
         {
             this.field = field;
             this.target = target;

@@ -14,7 +14,7 @@ public partial class MethodInterpreter
 
         public override int ToInt32()
         {
-            return shortValue;
+            return ushortValue;
         }
     }
 
@@ -489,9 +489,9 @@ public partial class MethodInterpreter
             return innerValue.ToBoolean();
         }
 
-        public override object ChangeType(Type targetType, bool isChecked)
+        public override object ChangeType(Type targetType, bool isUnsigned)
         {
-            return innerValue.ChangeType(targetType, isChecked);
+            return innerValue.ChangeType(targetType, isUnsigned);
         }
 
         public override sbyte ToSByte()

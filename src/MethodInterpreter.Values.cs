@@ -112,10 +112,10 @@ public partial class MethodInterpreter
             }
             // The difference is boxed as an address of the pointer operand's type. The chained
             // CreateFromObject then reads that address back as an integer.
-            object boxed = Pointer.Box(((IntPtr)difference).ToPointer(), pointer.ToSystemType());
+            object boxed = Pointer.Box(difference.ToPointer(), pointer.ToSystemType());
             return new ComparisonExpressions(boxed, pointer.ToSystemType());
         }
-        public override object ConvertTo(Type targetType, bool checkOverflow) { return inner.ConvertTo(targetType, checkOverflow); }
+        public override object ConvertTo(Type targetType, bool isUnsigned) { return inner.ConvertTo(targetType, isUnsigned); }
         public override double ToDouble()                    { return inner.ToDouble(); }
         public override nint ToIntPtr()                      { return inner.ToIntPtr(); }
         /// <summary>
@@ -173,8 +173,8 @@ public partial class MethodInterpreter
             // The address is held as a 32- or 64-bit integer to match the process word size.
             // GetTypeCode reports the same size.
             if (IntPtr.Size == 4)
-                return new Int32Value(((IntPtr)address).ToInt32());
-            return new Int64Value(((IntPtr)address).ToInt64());
+                return new Int32Value(address.ToInt32());
+            return new Int64Value(address.ToInt64());
         }
         public override long ToInt64()                      { return inner.ToInt64(); }
         public override TypeCode GetTypeCode()
@@ -231,7 +231,7 @@ public partial class MethodInterpreter
                 }
                 sum = new IntPtr(result);
             }
-            object boxed = Pointer.Box(((IntPtr)sum).ToPointer(), pointer.ToSystemType());
+            object boxed = Pointer.Box(sum.ToPointer(), pointer.ToSystemType());
             return new ComparisonExpressions(boxed, pointer.ToSystemType());
         }
         public override object ToObject()                    { return pointerValue; }
