@@ -5,8 +5,8 @@ using Xunit;
 public partial class Arithmetic
 {
     /// <summary>
-    /// The rules, branches and error paths that the integer, floating-point, pointer and
-    /// conversion jobs rest on.
+    /// The rules, branches and error paths that integer, floating-point and pointer arithmetic and
+    /// the conversions rest on.
     /// </summary>
     public class ArithmeticRuleTests
     {
@@ -156,9 +156,9 @@ public partial class Arithmetic
         [Fact]
         public unsafe void FieldOfAStructBehindAPointerIsRead()
         {
-            JobTests.Point point = new JobTests.Point { X = 7, Y = 8 };
-            CallFactory pointer = new CallFactory(Pointer.Box(&point, typeof(JobTests.Point*)), typeof(JobTests.Point*));
-            Assert.Equal(8, new FieldAccessor(typeof(JobTests.Point).GetField("Y"), pointer).GetValue());
+            StackValueTests.Point point = new StackValueTests.Point { X = 7, Y = 8 };
+            CallFactory pointer = new CallFactory(Pointer.Box(&point, typeof(StackValueTests.Point*)), typeof(StackValueTests.Point*));
+            Assert.Equal(8, new FieldAccessor(typeof(StackValueTests.Point).GetField("Y"), pointer).GetValue());
         }
     }
 }

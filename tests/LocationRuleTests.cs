@@ -21,13 +21,13 @@ public partial class Arithmetic
         [Fact]
         public void HandleValueCopiesStructsAndRefusesClasses()
         {
-            HandleValue handle = new HandleValue(new JobTests.Point { X = 1 });
+            HandleValue handle = new HandleValue(new StackValueTests.Point { X = 1 });
             object copy = handle.Unwrap().GetValue();
-            typeof(JobTests.Point).GetField("X").SetValue(copy, 5);
-            Assert.Equal(1, ((JobTests.Point)handle.GetValue()).X);
-            Assert.Equal(5, ((JobTests.Point)copy).X);
-            Assert.Throws<ArgumentException>(() => handle.SetValue(new JobTests.Holder()));
-            Assert.Throws<ArgumentException>(() => new HandleValue(new JobTests.Holder()));
+            typeof(StackValueTests.Point).GetField("X").SetValue(copy, 5);
+            Assert.Equal(1, ((StackValueTests.Point)handle.GetValue()).X);
+            Assert.Equal(5, ((StackValueTests.Point)copy).X);
+            Assert.Throws<ArgumentException>(() => handle.SetValue(new StackValueTests.Holder()));
+            Assert.Throws<ArgumentException>(() => new HandleValue(new StackValueTests.Holder()));
         }
 
         [Fact]
@@ -38,8 +38,8 @@ public partial class Arithmetic
             element.SetValue(200);
             Assert.Equal((byte)200, bytes[0]);
             Assert.Throws<OverflowException>(() => element.SetValue(300));
-            JobTests.Point[] points = new JobTests.Point[2];
-            new FieldAccessor(typeof(JobTests.Point).GetField("Y"), new ArrayElementAccessor(points, 1)).SetValue(9);
+            StackValueTests.Point[] points = new StackValueTests.Point[2];
+            new FieldAccessor(typeof(StackValueTests.Point).GetField("Y"), new ArrayElementAccessor(points, 1)).SetValue(9);
             Assert.Equal(9, points[1].Y);
         }
 
@@ -87,8 +87,8 @@ public partial class Arithmetic
         [Fact]
         public void SynchronizedVariantForwardsAndRefusesUnwrap()
         {
-            JobTests.Holder holder = new JobTests.Holder();
-            SynchronizedVariant variant = new SynchronizedVariant(new FieldAccessor(typeof(JobTests.Holder).GetField("Number"), new ExceptionValue(holder)));
+            StackValueTests.Holder holder = new StackValueTests.Holder();
+            SynchronizedVariant variant = new SynchronizedVariant(new FieldAccessor(typeof(StackValueTests.Holder).GetField("Number"), new ExceptionValue(holder)));
             variant.SetValue(8);
             Assert.Equal(8, holder.Number);
             Assert.Equal(8, variant.AsInt32());

@@ -5,9 +5,10 @@ using Xunit;
 public partial class Arithmetic
 {
     /// <summary>
-    /// One short test for each job, through the classes as the interpreter joins them.
+    /// One short test for each kind of work the stack values do, through the classes as the
+    /// interpreter joins them.
     /// </summary>
-    public class JobTests
+    public class StackValueTests
     {
         public struct Point
         {
