@@ -181,9 +181,9 @@ public partial class Arithmetic
             return inner.AsUInt64();
         }
 
-        public override object ConvertTo(Type targetType, bool unsignedConversion)
+        public override object ConvertTo(Type targetType, bool isUnsigned)
         {
-            return inner.ConvertTo(targetType, unsignedConversion);
+            return inner.ConvertTo(targetType, isUnsigned);
         }
 
         public override object GetValue()

@@ -102,7 +102,7 @@ public partial class Arithmetic
             throw new InvalidOperationException();
         }
 
-        public virtual object ConvertTo(Type targetType, bool unsignedConversion)
+        public virtual object ConvertTo(Type targetType, bool isUnsigned)
         {
             throw new InvalidOperationException();
         }
