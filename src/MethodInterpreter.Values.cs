@@ -18,7 +18,7 @@ public partial class MethodInterpreter
         public override uint ToUInt32()                      { return (uint)value; }
         public override ushort ToUInt16()                    { return (ushort)value; }
         public override int ToInt32()                        { return (int)value; }
-        public override long ToInt64()                      { return (long)value; }
+        public override long ToInt64()                       { return (long)value; }
         public override short ToInt16()                      { return (short)value; }
         public override object ToObject()                    { return value; }
         public override byte ToByte()                        { return (byte)value; }
@@ -176,7 +176,7 @@ public partial class MethodInterpreter
                 return new Int32Value(address.ToInt32());
             return new Int64Value(address.ToInt64());
         }
-        public override long ToInt64()                      { return inner.ToInt64(); }
+        public override long ToInt64()                       { return inner.ToInt64(); }
         public override TypeCode GetTypeCode()
         {
             // AddValues, SubtractPointers and CompareAddresses all pick their arithmetic width
@@ -190,7 +190,7 @@ public partial class MethodInterpreter
         /// </summary>
         public override void SetValue(object newValue)       { pointerValue = newValue; inner = CreateFromObject(newValue); }
         public override uint ToUInt32()                      { return inner.ToUInt32(); }
-        public override unsafe void* ToPointer()            { return Pointer.Unbox(pointerValue); }
+        public override unsafe void* ToPointer()             { return Pointer.Unbox(pointerValue); }
         public override int ToInt32()                        { return inner.ToInt32(); }
         public override sbyte ToSByte()                      { return inner.ToSByte(); }
         public static unsafe StackValue AddValues(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
